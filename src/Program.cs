@@ -22,7 +22,10 @@ namespace Zone_Fix
         {
             // Buffer height must stay below Int16.MaxValue; this gives the longest scrollback
             // allowed.
-            Console.SetBufferSize(Console.BufferWidth, Int16.MaxValue - 1);
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                Console.SetBufferSize(Console.BufferWidth, Int16.MaxValue - 1);
+            }
             Console.Title = Properties.Settings.Default.Name;
             // Writer must exist before FileSystem, whose constructor logs through Program.Writer.
             Writer = new ConsoleWriter();
