@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using Xunit;
 
 namespace Zone_Fix.Tests
@@ -24,6 +23,8 @@ namespace Zone_Fix.Tests
                     Server.GetStream().Write(Encoding.ASCII.GetBytes(Message), 0, Message.Length);
                     Assert.Equal(Message, Encoding.ASCII.GetString(RunningZoneFix.Receive(Player, Message.Length)));
                 }
+                Player.Client.Shutdown(SocketShutdown.Send);
+                Assert.Equal(0, Server.GetStream().Read(new byte[8], 0, 8));
             });
         }
 
@@ -58,9 +59,6 @@ namespace Zone_Fix.Tests
                 App.WaitFor("Accepting Clients -> Zone #1");
                 using (TcpClient Player = RunningZoneFix.Connect(BindPort))
                 {
-                    App.WaitFor("Has Connected -> Zone #1");
-                    Thread.Sleep(500);
-                    Player.GetStream().Write(new byte[] { 1 }, 0, 1);
                     Assert.Equal(0, Player.GetStream().Read(new byte[8], 0, 8));
                 }
             }

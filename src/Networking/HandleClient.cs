@@ -74,6 +74,7 @@ namespace Zone_Fix.Networking
                     IsConnected = false;
                     Program.Writer.WriteBlank(true, "({0}) Has Disconnected -> {1}", ClientEndPoint.Address, Name);
                     Close();
+                    ServerSocket.Close();
                     return;
                 }
             }
@@ -105,6 +106,7 @@ namespace Zone_Fix.Networking
         {
             IsConnected = false;
             Close();
+            ServerSocket.Close();
         }
 
         public void Send(byte[] Buffer, int Length)

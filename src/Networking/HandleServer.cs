@@ -12,6 +12,7 @@ namespace Zone_Fix.Networking
     {
         private Socket ServerSocket;
         private byte[] ServerBuffer;
+        private IAsyncResult Connecting;
 
         private IPEndPoint ClientEndPoint;
         private HandleClient ClientSocket;
@@ -33,13 +34,13 @@ namespace Zone_Fix.Networking
         {
             try
             {
-                // A malformed Connect_IP throws here. The catch marks this side disconnected, and
-                // the player's next read then ends the pair.
+                // A malformed Connect_IP throws here. The catch marks this side disconnected and
+                // closes the player socket too.
                 IPAddress ServerAddress = IPAddress.Parse(Program.ConnectIP);
                 IPEndPoint ServerEndPoint = new IPEndPoint(ServerAddress, ConnectPort);
 
                 ServerSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                ServerSocket.BeginConnect(ServerEndPoint, new AsyncCallback(Connected), ServerSocket);
+                Connecting = ServerSocket.BeginConnect(ServerEndPoint, new AsyncCallback(Connected), ServerSocket);
             }
             catch (Exception Ex)
             {
@@ -100,8 +101,7 @@ namespace Zone_Fix.Networking
                     // Arguments are the zone name then the address, the reverse of the player-side
                     // message.
                     Program.Writer.WriteBlank(true, "({0}) Has Disconnected -> {1}", Name, ClientEndPoint.Address);
-                    // The player socket is closed here because only this branch ends both sides at
-                    // once.
+                    // The player socket is closed here too, so both sides end at once.
                     ClientSocket.Close();
                     Close();
                     return;
@@ -114,7 +114,7 @@ namespace Zone_Fix.Networking
             }
         }
 
-        private void Close()
+        public void Close()
         {
             try
             {
@@ -129,12 +129,13 @@ namespace Zone_Fix.Networking
         }
 
         /// <summary>
-        /// Only this socket is closed. The player side notices through IsConnected on its next
-        /// read.
+        /// The player socket is closed with this one, so a player waiting for data is not left
+        /// open.
         /// </summary>
         private void DisconnectWithException(string Exception)
         {
             IsConnected = false;
+            ClientSocket.Close();
             Close();
         }
 
@@ -142,6 +143,8 @@ namespace Zone_Fix.Networking
         {
             try
             {
+                // What the player sends before the connect has completed waits for it.
+                Connecting.AsyncWaitHandle.WaitOne();
                 ServerSocket.Send(Buffer);
             }
             catch (Exception Ex)

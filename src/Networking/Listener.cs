@@ -34,6 +34,10 @@ namespace Zone_Fix.Networking
             catch (Exception Ex)
             {
                 Program.Writer.WriteLine(WriteType.Error, true, Ex.Message);
+                if (ListenSocket != null)
+                {
+                    ListenSocket.Close();
+                }
                 return;
             }
         }
