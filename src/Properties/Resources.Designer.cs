@@ -24,8 +24,7 @@ namespace Zone_Fix.Properties
             {
                 if (ReferenceEquals(resourceMan, null))
                 {
-                    ResourceManager Manager = new ResourceManager("Zone_Fix.Properties.Resources", typeof(Resources).Assembly);
-                    resourceMan = Manager;
+                    resourceMan = new ResourceManager("Zone_Fix.Properties.Resources", typeof(Resources).Assembly);
                 }
                 return resourceMan;
             }
@@ -42,8 +41,7 @@ namespace Zone_Fix.Properties
         {
             get
             {
-                object Value = ResourceManager.GetObject("Config", resourceCulture);
-                return (byte[])Value;
+                return (byte[])ResourceManager.GetObject("Config", resourceCulture);
             }
         }
     }
