@@ -8,15 +8,13 @@ namespace Zone_Fix
         {
             // Message is a format string. Braces in it must be escaped or match Arguments, or
             // string.Format throws.
-            string A = string.Format(Message, Arguments);
-            string B = WriteName(Type);
+            string Text = string.Format(Message, Arguments);
             // The stamp is day:month then hour:minute, for example "[05:03 || 14:07]".
-            string C = string.Format("[{0}] ({1}) {2}", DateTime.Now.ToString("dd:MM || HH:mm"), B, A);
+            string Line = string.Format("[{0}] ({1}) {2}", DateTime.Now.ToString("dd:MM || HH:mm"), WriteName(Type), Text);
 
-            ConsoleColor D = WriteColor(Type);
             // The color stays set after writing. Every call sets its own color first.
-            Console.ForegroundColor = D;
-            Console.WriteLine(C);
+            Console.ForegroundColor = WriteColor(Type);
+            Console.WriteLine(Line);
 
             if (NewLine)
                 Console.WriteLine();
@@ -24,12 +22,12 @@ namespace Zone_Fix
 
         public void WriteBlank(bool NewLine, string Message, params object[] Arguments)
         {
-            string A = string.Format(Message, Arguments);
-            string C = string.Format("[{0}] {1}", DateTime.Now.ToString("dd:MM || HH:mm"), A);
+            string Text = string.Format(Message, Arguments);
+            string Line = string.Format("[{0}] {1}", DateTime.Now.ToString("dd:MM || HH:mm"), Text);
 
             // Connect and disconnect lines always print in dark cyan with no type label.
             Console.ForegroundColor = ConsoleColor.DarkCyan;
-            Console.WriteLine(C);
+            Console.WriteLine(Line);
 
             if (NewLine)
                 Console.WriteLine();
