@@ -106,14 +106,13 @@ namespace Zone_Fix
         /// </summary>
         public static string BytesToHex(byte[] Buffer)
         {
-            string Hex = "";
-            StringBuilder StringBuilder = new StringBuilder(Hex);
+            StringBuilder Hex = new StringBuilder();
 
             foreach (byte Read in Buffer)
             {
-                StringBuilder.AppendFormat("{0:X2} ", Read);
+                Hex.AppendFormat("{0:X2} ", Read);
             }
-            return Convert.ToString(StringBuilder);
+            return Hex.ToString();
         }
     }
 }
