@@ -15,7 +15,7 @@ namespace Zone_Fix.Networking
         private Socket ClientSocket;
         private byte[] ClientBuffer;
 
-        private HandleServer ServerSocket;
+        private HandleServer Server;
         public bool IsConnected = true;
 
         private string Name;
@@ -28,9 +28,9 @@ namespace Zone_Fix.Networking
 
             ClientSocket = HandleSocket;
             ClientEndPoint = (IPEndPoint)HandleSocket.RemoteEndPoint;
-            // The backend side is built before the first Receive, so ServerSocket is never null in
+            // The backend side is built before the first Receive, so Server is never null in
             // ReceiveMessage. Its connect finishes asynchronously.
-            ServerSocket = new HandleServer(Name, ConnectPort, ClientEndPoint, this);
+            Server = new HandleServer(Name, ConnectPort, ClientEndPoint, this);
 
             Program.Writer.WriteBlank(true, "({0}) Has Connected -> {1}, Remote Port -> {2}", ClientEndPoint.Address, Name, ClientEndPoint.Port);
             Receive();
@@ -62,9 +62,9 @@ namespace Zone_Fix.Networking
                 Array.Resize(ref ClientBuffer, Read);
                 // A read of 0 means the player closed the connection. The pair also ends once the
                 // backend side is marked disconnected.
-                if (Read != 0 && ServerSocket.IsConnected && Program.Analyse.CheckClient(Program.BytesToHex(ClientBuffer), Read))
+                if (Read != 0 && Server.IsConnected && Program.Analyse.CheckClient(Program.BytesToHex(ClientBuffer), Read))
                 {
-                    ServerSocket.Send(ClientBuffer, Read);
+                    Server.Send(ClientBuffer, Read);
                     // The next read is posted only after forwarding, so reads on this socket never
                     // overlap and order is kept.
                     Receive();
@@ -74,7 +74,7 @@ namespace Zone_Fix.Networking
                     IsConnected = false;
                     Program.Writer.WriteBlank(true, "({0}) Has Disconnected -> {1}", ClientEndPoint.Address, Name);
                     Close();
-                    ServerSocket.Close();
+                    Server.Close();
                     return;
                 }
             }
@@ -106,7 +106,7 @@ namespace Zone_Fix.Networking
         {
             IsConnected = false;
             Close();
-            ServerSocket.Close();
+            Server.Close();
         }
 
         public void Send(byte[] Buffer, int Length)

@@ -15,18 +15,18 @@ namespace Zone_Fix.Networking
         private IAsyncResult Connecting;
 
         private IPEndPoint ClientEndPoint;
-        private HandleClient ClientSocket;
+        private HandleClient Client;
         public bool IsConnected = true;
 
         private string Name;
         private int ConnectPort;
 
-        public HandleServer(string HandleName, int HandleConnectPort, IPEndPoint HandleEndPoint, HandleClient HandleSocket)
+        public HandleServer(string HandleName, int HandleConnectPort, IPEndPoint HandleEndPoint, HandleClient HandleClient)
         {
             Name = HandleName;
             ConnectPort = HandleConnectPort;
             ClientEndPoint = HandleEndPoint;
-            ClientSocket = HandleSocket;
+            Client = HandleClient;
             Connect();
         }
 
@@ -90,9 +90,9 @@ namespace Zone_Fix.Networking
                 Array.Resize(ref ServerBuffer, Read);
                 // When CheckServer rejects a read, that data is not forwarded and both sockets are
                 // closed, not just the one packet skipped.
-                if (Read != 0 && ClientSocket.IsConnected && Program.Analyse.CheckServer(Program.BytesToHex(ServerBuffer), Read))
+                if (Read != 0 && Client.IsConnected && Program.Analyse.CheckServer(Program.BytesToHex(ServerBuffer), Read))
                 {
-                    ClientSocket.Send(ServerBuffer, Read);
+                    Client.Send(ServerBuffer, Read);
                     Receive();
                 }
                 else
@@ -102,7 +102,7 @@ namespace Zone_Fix.Networking
                     // message.
                     Program.Writer.WriteBlank(true, "({0}) Has Disconnected -> {1}", Name, ClientEndPoint.Address);
                     // The player socket is closed here too, so both sides end at once.
-                    ClientSocket.Close();
+                    Client.Close();
                     Close();
                     return;
                 }
@@ -120,7 +120,7 @@ namespace Zone_Fix.Networking
             {
                 ServerSocket.Disconnect(false);
                 ServerSocket.Close();
-                if (ClientSocket != null)
+                if (Client != null)
                 {
                     ServerSocket.Dispose();
                 }
@@ -135,7 +135,7 @@ namespace Zone_Fix.Networking
         private void DisconnectWithException(string Exception)
         {
             IsConnected = false;
-            ClientSocket.Close();
+            Client.Close();
             Close();
         }
 
