@@ -120,7 +120,7 @@ namespace Zone_Fix.Networking
             {
                 ServerSocket.Disconnect(false);
                 ServerSocket.Close();
-                if (Client != null)
+                if (ServerSocket != null)
                 {
                     ServerSocket.Dispose();
                 }
