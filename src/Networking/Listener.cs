@@ -50,7 +50,7 @@ namespace Zone_Fix.Networking
                 // not stop later players being accepted.
                 ListenSocket.BeginAccept(new AsyncCallback(NewClient), ListenSocket);
                 Socket Accepted = ListenSocket.EndAccept(Result);
-                HandleClient Player = new HandleClient(Name, ConnectPort, Accepted);
+                new HandleClient(Name, ConnectPort, Accepted);
             }
             catch (Exception Ex)
             {
