@@ -1,5 +1,3 @@
-using Zone_Fix.Networking;
-
 namespace Zone_Fix
 {
     internal class AnalysePacket
